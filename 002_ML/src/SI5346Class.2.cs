@@ -1,0 +1,802 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace ML
+{
+//==============================================
+// NAME			:	SI5436
+// DESCRIPTION	:	This class contains the implementation of the SI5436 Silicon LAB Clock Generator
+//==============================================
+	public static partial class SI5346Class
+	{
+		private static void LoopAndGetDividers(ref decimal Fin_Bert, ref decimal Fout_BERT, ref decimal Fin_DSO, ref decimal Fout_DSO, ref ulong P, ref ulong P2, ref ulong Rreg, ref ulong R1reg, ref ulong R2reg, ref ulong R3reg, ref ulong Mn, ref ulong Nn, ref ulong Md, ref uint Nd, ref ulong M2n, ref ulong N2n, ref ulong M2d, ref ulong N2d, ref ushort rDiv0, ref ushort rDiv2) //ByRef
+		{
+			var R = default(uint);
+			P = 1uL;
+			Rreg = 0uL;
+			R1reg = 0uL;
+			R2reg = 0uL;
+			R3reg = 0uL;
+			Mn = 0uL;
+			Nn = 0uL;
+			Md = 2147483648L;
+			Nd = 2684354560;
+			M2n = 0uL;
+			N2n = 0uL;
+			M2d = 2147483648L;
+			N2d = 2684354560L;
+			decimal d = default(decimal);
+			decimal e = default(decimal);
+
+			ulong i = 0uL;
+			ulong s = 0uL;
+			uint t = 0u;
+			P2 = 1uL;
+			decimal x = default(decimal);
+			decimal ah = default(decimal);
+			decimal ai = default(decimal);
+			decimal aj = default(decimal);
+			decimal ak = default(decimal);
+			decimal al = default(decimal);
+			decimal am = (decimal)14200L;
+			var an = 1uL;
+			var ao = 1uL;
+
+			while (true) 
+			{
+				an = 1000000000000L;
+				P = 1uL;
+				R += 2u;
+				ai = R * Fout_BERT;
+				Rreg = R / 2u - 1u;
+				R1reg = Rreg;
+				while (Fin_Bert / 2m > (decimal)P || Fin_Bert * 1000M / 8 < P)
+				{
+					P += 1uL;
+				}
+				ak = Fin_Bert / (decimal)P;
+				d = ai / ak;
+				P -= 1uL;
+				bool nextR = false;
+				while (true) 
+				{
+					P += 1uL;
+					ak = Fin_Bert / (decimal)P;
+
+					d = ai / ak;
+
+					i = (ulong)(d);
+							
+					if ((ulong)i > ai * 1000m / 8 || (ulong)(i + 1) < ai / 2 || ak < Decimal.One || ai < (decimal)710 || ai > (decimal)1420)
+					{
+						nextR = true;
+						break;
+					}
+					 if (ai / ak - d != 0)
+						continue;
+					d = ai / ak;
+					d *= (decimal)1000000000.0;
+					d = (ulong) (d);
+					d /= (decimal)1000000000.0;
+					ushort bn = 0;
+					e = am / ai;
+					decimal iPart = (ulong)d;
+					decimal fPart = (ulong)(d * 1000000000000L) - (ulong)(iPart * 1000000000000L);
+					if (fPart == 0)
+						bn = 1;
+					else 
+					{
+						var numerator = default(ulong);
+						numerator = 0uL;
+						Mn = (ulong)dec2frac(d);
+						numerator = (ulong)(Mn / d);
+
+						var power = 2147483648uL;
+						var i5 = (ushort)0;
+						Md = numerator * power;
+						while (Md > 4294967295L)
+						{
+							i5 += 1;
+							if (i5 == 31)
+								break;
+
+							Md = numerator * (power >> i5);
+						}
+						Mn = Mn * (power >> i5);
+						if (Md > 4294967295L || i5 == 31)
+						{
+							numerator = 0uL;
+							ulong numeratorI = default(ulong);
+							decimal iPart2 = default(decimal);
+							numeratorI = 1uL;
+							for (; numeratorI < 5000uL; numeratorI++)
+							{
+								numerator = numeratorI;
+								for (; numerator < numeratorI + 5000uL; numerator++)
+								{
+									iPart2 = numeratorI / (decimal)numerator + (decimal)i;
+									iPart2 *= (decimal)1000000000000L;
+									iPart2 = (ulong)iPart2;
+									iPart2 /= (decimal)1000000000000L;
+									if (numeratorI == 17uL && numerator == 83uL && iPart2 - d == 0)
+										break;
+								}
+								if ((iPart2 - d) == 0)
+									break;
+							}
+							power = 2147483648uL;
+							i5 = 0;
+							Md = numerator * power;
+							while (Md > 4294967295L)
+							{
+								i5 += 1;
+								Md = numerator * (power >> i5);
+							}
+							Mn = (i * numerator + numeratorI) * (power >> i5);
+						}
+					}
+					if (bn == 1)
+					{
+						Md = 2147483648L;
+						Mn = (ulong)d * Md;
+					}
+					d = ai / ak;
+					d *= (decimal)an;
+					d = (ulong)d;
+					d /= (decimal)an;
+					if (d * (decimal)an - (ulong)(d * (decimal)an) == 0)
+						break;
+				}
+				if (nextR)
+					continue;
+				break;
+			}
+
+			while (true) 
+			{
+				ao = 1000000000000L;
+				P2 = 1uL;
+				t += 2u;
+				aj = t * Fout_DSO;
+				R2reg = t / 2u - 1u;
+				R3reg = R2reg;
+				while (Fin_DSO / 2m > (decimal)P2 || Fin_DSO * 1000M / 8m < (decimal)P2)
+				{
+					P2 += 1uL;
+				}
+				al = Fin_DSO / (decimal)P2;
+				x = aj / al;
+				P2 -= 1uL;
+				bool nextT = false;
+				while (true) 
+				{
+					P2 += 1uL;
+					al = Fin_DSO / (decimal)P2;
+
+					x = aj / al;
+
+					s = (ulong)(x);
+
+					if ((ulong)s > aj * 1000m / 8 || (ulong)(s + 1) < aj / 2 || al < Decimal.One || aj < (decimal)710 || aj > (decimal)1420)
+					{
+						nextT = true;
+						break;
+					}
+					if (aj / al - x !=0)
+						continue;
+					x = aj / al;
+					x *= (decimal)1000000000.0;
+					x = (ulong) (x);
+					x /= (decimal)1000000000.0;
+					ushort bu = 0;
+					ah = am / aj;
+					decimal iPart = (ulong)x;
+					decimal fPart = (ulong)(x * 1000000000000L) - (ulong)(iPart * 1000000000000L);
+					if (fPart == 0)
+						bu = 1;
+					else 
+					{
+						var numerator = 0uL;
+						M2n = (ulong)dec2frac(x);
+						numerator = (ulong)(M2n / x);
+
+						var power = 2147483648uL;
+						var i5 = (ushort)0;
+						M2d = numerator * power;
+						while (M2d > 4294967295L)
+						{
+							i5 += 1;
+							if (i5 == 31)
+								break;
+							M2d = numerator * (power >> i5);
+						}
+						M2n = M2n * (power >> i5);
+						if (M2d > 4294967295L || i5 == 31)
+						{
+							numerator = 0uL;
+							ulong numeratorI = default(ulong);
+							decimal iPart2 = default(decimal);
+							numeratorI = 1uL;
+							for (; numeratorI < 5000uL; numeratorI++)
+							{
+								numerator = numeratorI;
+								for (; numerator < numeratorI + 5000uL; numerator++)
+								{
+									iPart2 = numeratorI / (decimal)numerator + (decimal)s;
+									iPart2 *= (decimal)10000000000000000L;
+									iPart2 = (ulong)iPart2;
+									iPart2 /= (decimal)10000000000000000L;
+									if (numeratorI == 431uL && numerator == 2075uL && iPart2 - x == 0)
+										break;
+								}
+								if ((iPart2 - x) == 0)
+									break;
+							}
+							power = 2147483648uL;
+							i5 = 0;
+							M2d = numerator * power;
+							while (M2d > 4294967295L)
+							{
+								i5 += 1;
+								M2d = numerator * (power >> i5);
+							}
+							M2n = (s * numerator + numeratorI) * (power >> i5);
+						}
+					}
+					if (bu == 1)
+					{
+						M2d = 2147483648L;
+						M2n = (ulong)x * M2d;
+					}
+					x = aj / al;
+					x *= (decimal)ao;
+					x = (ulong)x;
+					x /= (decimal)ao;
+					if (x * (decimal)ao - (ulong)(x * (decimal)ao) == 0)
+						break;
+				}
+				if (nextT)
+					continue;
+				break;
+			}
+			e *= Nd;
+			Nn=(ulong)e;
+			ah *= N2d;
+			N2n=(ulong)ah;
+			if (d != (decimal)Fout_BERT) 
+				rDiv0 = 2;
+			else
+				rDiv0 = 6;
+			if (x != (decimal)Fout_DSO) 
+				rDiv2 = 2;
+			else
+				rDiv2 = 6;
+			Fout_BERT = ak * Mn / (Md * R);
+			Fout_DSO = al * M2n / (M2d * t);
+			return;
+		}
+		
+		private static void addRemainingRegisters(
+			ref List<ushort> registers, ref List<ushort> data,
+			ulong P, ulong P2, ulong Rreg, ulong R1reg, ulong R2reg, ulong R3reg, ulong Mn, ulong Nn, ulong Md,
+			uint Nd, ulong M2n, ulong N2n, ulong M2d, ulong N2d, ushort rDiv0, ushort rDiv2,
+			SiPLLsToReset PLLsToSoftReset,
+			Si5436Mode Mode)
+		{
+			ulong tempv;
+			if (Mode != Si5436Mode.BertDsoCdr && Mode != Si5436Mode.BertDsoCdr_From_RX)
+			//register values for P and P2
+			{
+
+				tempv = P & 255L;
+				ListExtension.push_back(registers, (ushort)520);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P >> 8 & 255L;
+				ListExtension.push_back(registers, (ushort)521);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P >> 16 & 255L;
+				ListExtension.push_back(registers, (ushort)522);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P >> 24 & 255L;
+				ListExtension.push_back(registers, (ushort)523);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P >> 32 & 255L;
+				ListExtension.push_back(registers, (ushort)524);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P >> 40 & 255L;
+				ListExtension.push_back(registers, (ushort)525);
+				ListExtension.push_back(data, (ushort)tempv);
+
+
+				tempv = P2 & 255L;
+				ListExtension.push_back(registers, (ushort)540);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = (P2 >> 8) & 255L;
+				ListExtension.push_back(registers, (ushort)541);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = (P2 >> 16) & 255L;
+				ListExtension.push_back(registers, (ushort)542);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P2 >> 24 & 255L;
+				ListExtension.push_back(registers, (ushort)543);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P2>>32 & 255L;
+				ListExtension.push_back(registers, (ushort)544);
+				ListExtension.push_back(data, (ushort)tempv);
+
+				tempv = P2>>40 & 255L;
+				ListExtension.push_back(registers, (ushort)545);
+				ListExtension.push_back(data, (ushort)tempv);
+			}
+
+			//register values for R, R2,and R3
+			tempv = Rreg & 255L;
+			ListExtension.push_back(registers, (ushort)592);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Rreg >> 8 & 255L;
+			ListExtension.push_back(registers, (ushort)593);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Rreg >> 16 & 255L;
+			ListExtension.push_back(registers, (ushort)594);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = R2reg & 255L;
+			ListExtension.push_back(registers, (ushort)604);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = R2reg >> 8 & 255L;
+			ListExtension.push_back(registers, (ushort)605);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = R2reg >> 16 & 255L;
+			ListExtension.push_back(registers, (ushort)606);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = R3reg & 255L;
+			ListExtension.push_back(registers, (ushort)607);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = R3reg >> 8 & 255L;
+			ListExtension.push_back(registers, (ushort)608);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = R3reg >> 16 & 255L;
+			ListExtension.push_back(registers, (ushort)609);
+			ListExtension.push_back(data, (ushort)tempv);
+
+
+			//register values for Nn, Nd, N2n, and N2d
+
+			tempv = Nn & 255L;
+			ListExtension.push_back(registers, (ushort)770);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nn>>8 & 255L;
+			ListExtension.push_back(registers, (ushort)771);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nn>>16 & 255L;
+			ListExtension.push_back(registers, (ushort)772);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nn>>24 & 255L;
+			ListExtension.push_back(registers, (ushort)773);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nn>>32 & 255L;
+			ListExtension.push_back(registers, (ushort)774);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nn>>40 & 15L;
+			ListExtension.push_back(registers, (ushort)775);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nd & 255u;
+			ListExtension.push_back(registers, (ushort)776);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nd>>8 & 255u;
+			ListExtension.push_back(registers, (ushort)777);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nd>>16 & 255u;
+			ListExtension.push_back(registers, (ushort)778);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Nd>>24 & 255u;
+			ListExtension.push_back(registers, (ushort)779);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2n & 255L;
+			ListExtension.push_back(registers, (ushort)781);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2n>>8 & 255L;
+			ListExtension.push_back(registers, (ushort)782);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2n>>16 & 255L;
+			ListExtension.push_back(registers, (ushort)783);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2n>>24 & 255L;
+			ListExtension.push_back(registers, (ushort)784);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2n>>32 & 255L;
+			ListExtension.push_back(registers, (ushort)785);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2n>>40 & 15L;
+			ListExtension.push_back(registers, (ushort)786);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2d & 255L;
+			ListExtension.push_back(registers, (ushort)787);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2d>>8 & 255L;
+			ListExtension.push_back(registers, (ushort)788);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2d>>16 & 255L;
+			ListExtension.push_back(registers, (ushort)789);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = N2d>>24 & 255L;
+			ListExtension.push_back(registers, (ushort)790);
+			ListExtension.push_back(data, (ushort)tempv);
+
+
+			//register values for Mn, Md, M2n, and M2d
+
+			tempv = Mn & 255L;
+			ListExtension.push_back(registers, (ushort)1045);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Mn>>8 & 255L;
+			ListExtension.push_back(registers, (ushort)1046);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Mn>>16 & 255L;
+			ListExtension.push_back(registers, (ushort)1047);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Mn>>24 & 255L;
+			ListExtension.push_back(registers, (ushort)1048);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Mn>>32 & 255L;
+			ListExtension.push_back(registers, (ushort)1049);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Mn>>40 & 255L;
+			ListExtension.push_back(registers, (ushort)1050);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Mn>>48 & 255L;
+			ListExtension.push_back(registers, (ushort)1051);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Md & 255L;
+			ListExtension.push_back(registers, (ushort)1052);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Md>>8 & 255L;
+			ListExtension.push_back(registers, (ushort)1053);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Md>>16 & 255L;
+			ListExtension.push_back(registers, (ushort)1054);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = Md>>24 & 255L;
+			ListExtension.push_back(registers, (ushort)1055);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2n & 255L;
+			ListExtension.push_back(registers, (ushort)1301);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2n>>8 & 255L;
+			ListExtension.push_back(registers, (ushort)1302);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2n>>16 & 255L;
+			ListExtension.push_back(registers, (ushort)1303);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2n>>24 & 255L;
+			ListExtension.push_back(registers, (ushort)1304);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2n>>32 & 255L;
+			ListExtension.push_back(registers, (ushort)1305);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2n>>40 & 255L;
+			ListExtension.push_back(registers, (ushort)1306);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2n>>48 & 255L;
+			ListExtension.push_back(registers, (ushort)1307);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2d & 255L;
+			ListExtension.push_back(registers, (ushort)1308);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2d>>8 & 255L;
+			ListExtension.push_back(registers, (ushort)1309);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2d>>16 & 255L;
+			ListExtension.push_back(registers, (ushort)1310);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			tempv = M2d>>24 & 255L;
+			ListExtension.push_back(registers, (ushort)1311);
+			ListExtension.push_back(data, (ushort)tempv);
+
+			ListExtension.push_back(registers, (ushort)824);
+			ListExtension.push_back(data, (ushort)1);
+
+			// DSPLL B
+			ListExtension.push_back(registers, (ushort)1044);
+			ListExtension.push_back(data, (ushort)1);
+
+			ListExtension.push_back(registers, (ushort)1300);
+			ListExtension.push_back(data, (ushort)1);
+
+			ListExtension.push_back(registers, (ushort)560);
+			ListExtension.push_back(data, (ushort)15);
+
+			ListExtension.push_back(registers, (ushort)1056);
+			ListExtension.push_back(data, (ushort)1);
+
+			ListExtension.push_back(registers, (ushort)1312);
+			ListExtension.push_back(data, (ushort)1);
+
+			ListExtension.push_back(registers, (ushort)28);
+			ListExtension.push_back(data, (ushort)1);
+
+			ListExtension.push_back(registers, (ushort)2852);
+			ListExtension.push_back(data, (ushort)219);
+
+			ListExtension.push_back(registers, (ushort)2853);
+			ListExtension.push_back(data, (ushort)0X2);
+		}
+
+		private static string CachedSettingsFileName(decimal Fin_Bert, decimal Fout_BERT, decimal Fin_DSO, decimal Fout_DSO, Si5436Mode Mode)
+		{
+			return RootClockPath + "\\ClkConfig\\Si5346\\Bi" + Fin_Bert + "Bo" + Fout_BERT + "Di" + Fin_DSO + "Do" + Fout_DSO + "M" + Mode;
+		}
+
+		private static void SaveCachedSettings(string fileName, List<ushort> registers, List<ushort> data)
+		{
+			if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileName)))
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fileName));
+			SerializationHelper.Serialize(registers, fileName + "r");
+			SerializationHelper.Serialize(data, fileName + "d");
+		}
+
+		public static Si5436Mode GetSi5436Mode(ClockMode clockMode)
+		{
+
+			switch (clockMode) {
+				case ClockMode.Loopback:
+					return Si5436Mode.BertOnlyOrLoopback;
+				case ClockMode.CDR:
+					return Si5436Mode.BertDsoCdr;
+				case ClockMode.CDR_From_RX:
+					return Si5436Mode.BertDsoCdr_From_RX;
+				case ClockMode.TCXO:
+					return Si5436Mode.BertDsoTCXO;
+				default:
+					return Si5436Mode.BertDsoExternalClk;
+			}
+		}
+
+		public static void CalculateAndWriteOutput(ref double Fin_BERT, ref double Fout_BERT, ref double Fin_DSO, ref double Fout_DSO, ClockMode clockMode, AccessBoardRegisterDelegate AccessBoardRegister, ushort bitRateMbps, SiPLLsToReset PLLsToSoftReset = SiPLLsToReset.PLL_B_DSO, ushort chanIdx = 0)
+		{
+			// Fin_BERT is always input selected frequency
+			// Fout_BERT depends on the bert speed selected (sprReg)
+			// Fin_DSO - some fixed frequency that depends on the external or internal oscilloscope clock source.
+			Si5436Mode Mode = GetSi5436Mode(clockMode);
+
+			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+
+				//Select clock source
+				switch (Mode) {
+					case Si5436Mode.BertOnlyOrLoopback:
+						AccessBoardRegister(0x1, 0x1, 0x103, ref bitRateMbps);
+						break;
+					case Si5436Mode.BertDsoExternalClk:
+						AccessBoardRegister(0x1, 0x1, 0x103, ref bitRateMbps);
+						break;
+					case Si5436Mode.BertDsoCdr:
+					case Si5436Mode.BertDsoCdr_From_RX:
+						if (FenlatoFrameVariables.Board_Id == 4839)
+							AccessBoardRegister(0x1, 0x0, 0x109, ref bitRateMbps);
+						else
+							AccessBoardRegister(0x1, 0x0, 0x205, ref bitRateMbps);
+						break;
+				}
+
+
+			}
+
+			var registers = new List<ushort>();
+			var data = new List<ushort>();
+
+			ushort Board_Rev = 0;
+			AccessBoardRegister(0x0, 0x0, 0x1E, ref Board_Rev);
+			CalculateOutput(ref Fin_BERT, ref Fout_BERT, ref Fin_DSO, ref Fout_DSO, ref registers, ref data, Mode, (Board_Rev == 50 && FenlatoFrameVariables.Board_Id == 4006), PLLsToSoftReset);
+
+			// CDR is known only after calculating settings, add necessary extra register
+			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+
+				if (Mode == Si5436Mode.BertDsoCdr | clockMode == ClockMode.CDR_From_RX) {
+					ushort ClockDiv;
+					ushort tmp = 0;
+					ClockDiv = FenlatoFrameVariables.Board_Id == 4025 ? ((ushort)chanIdx) : (ushort)0x3;
+					AccessBoardRegister(0x1, ClockDiv, 0x103, ref bitRateMbps);
+					if (clockMode == ClockMode.CDR_From_RX)
+					{
+						tmp = 0X12;
+						AccessBoardRegister(0x1, 0x0, 0X200, ref tmp); //My address extension register
+						AccessBoardRegister(0x0, 0x0, 0X201, ref tmp); // My base register
+						tmp = (ushort)(tmp | (0x1 << 14));
+						AccessBoardRegister(0x1, 0x0, 0X201, ref tmp); // My base register
+						tmp = 0X2D;
+						AccessBoardRegister(0x1, 0x0, 0X200, ref tmp); // CLOCK3_AFTER_CLOCK2 bit 15 = 1
+						tmp = 0X8065;
+						AccessBoardRegister(0x1, 0x0, 0X201, ref tmp); // My base register
+					}
+				}
+			}
+
+			bool writingPreset = false;
+			if (FenlatoFrameVariables.IsUsingPresets) {
+		 
+				//' First Save the results to the NVM EEPROM of the Clock IC
+				for (int idx = 0; idx < registers.Count; idx++) {
+					ushort uintR = registers[idx];
+					ushort uintD = data[idx];
+					
+					// This time only the high 8 bits...
+					writingPreset = WriteStatusToEEPromPreset((ushort)(201 + uintR * 4), (byte)(uintD >> 8), AccessBoardRegister);
+					// ...and the lower 8 bits
+					writingPreset = writingPreset && WriteStatusToEEPromPreset((ushort)(202 + uintR * 4), (byte) uintD, AccessBoardRegister);
+				}
+
+				writingPreset = writingPreset && SetPresetConfig(FenlatoFrameVariables.GuiPresetIndex, AccessBoardRegister);
+			}
+
+			if (!writingPreset) {
+			    // Slow!! send each register one at a time
+				for (int idx = 0; idx < registers.Count; idx++) {
+					WriteSilabRegister(registers[idx], data[idx], AccessBoardRegister); //issue a command to the clock chip
+				}
+			}
+		}
+
+		public static void CalculateAndWriteOutput_UINT32(ref double Fin_BERT, ref double Fout_BERT, ref double Fin_DSO, ref double Fout_DSO, ClockMode clockMode, AccessBoardRegisterDelegate AccessBoardRegister, AccessBoardRegisterUInt32Delegate AccessBoardRegisterUInt32, uint bitRateMbps, SiPLLsToReset PLLsToSoftReset = SiPLLsToReset.PLL_B_DSO, ushort chanIdx = 0)
+		{
+			// Fin_BERT is always input selected frequency
+			// Fout_BERT depends on the bert speed selected (sprReg)
+			// Fin_DSO - some fixed frequency that depends on the external or internal oscilloscope clock source.
+			Si5436Mode Mode = GetSi5436Mode(clockMode);
+
+			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+
+				//Select clock source
+				switch (Mode) {
+					case Si5436Mode.BertOnlyOrLoopback:
+						AccessBoardRegisterUInt32(0x1, 0x1, 0x103, ref bitRateMbps);
+						break;
+					case Si5436Mode.BertDsoExternalClk:
+						AccessBoardRegisterUInt32(0x1, 0x1, 0x103, ref bitRateMbps);
+						break;
+					case Si5436Mode.BertDsoCdr:
+					case Si5436Mode.BertDsoCdr_From_RX:
+						if (FenlatoFrameVariables.Board_Id == 4839)
+							AccessBoardRegisterUInt32(0x1, 0x0, 0x109, ref bitRateMbps);
+						else
+							AccessBoardRegisterUInt32(0x1, 0x0, 0x205, ref bitRateMbps);
+						break;
+				}
+			}
+
+			var registers = new List<ushort>();
+			var data = new List<ushort>();
+
+			ushort Board_Rev = 0;
+			AccessBoardRegister(0x0, 0x0, 0x1E, ref Board_Rev);
+			CalculateOutput(ref Fin_BERT, ref Fout_BERT, ref Fin_DSO, ref Fout_DSO, ref registers, ref data, Mode, (Board_Rev == 50 && FenlatoFrameVariables.Board_Id == 4006), PLLsToSoftReset);
+
+			// CDR is known only after calculating settings, add necessary extra register
+			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+
+				if (Mode == Si5436Mode.BertDsoCdr | clockMode == ClockMode.CDR_From_RX) {
+					ushort ClockDiv;
+					ushort tmp = 0;
+					ClockDiv = FenlatoFrameVariables.Board_Id == 4025 ? ((ushort)chanIdx) : (ushort)0x3;
+					AccessBoardRegisterUInt32(0x1, ClockDiv, 0x103, ref bitRateMbps);
+					if (clockMode == ClockMode.CDR_From_RX)
+					{
+						tmp = 0X12;
+						AccessBoardRegister(0x1, 0x0, 0X200, ref tmp); //My address extension register
+						AccessBoardRegister(0x0, 0x0, 0X201, ref tmp); // My base register
+						tmp = (ushort)(tmp | (0x1 << 14));
+						AccessBoardRegister(0x1, 0x0, 0X201, ref tmp); // My base register
+						tmp = 0X2D;
+						AccessBoardRegister(0x1, 0x0, 0X200, ref tmp); // CLOCK3_AFTER_CLOCK2 bit 15 = 1
+						tmp = 0X8065;
+						AccessBoardRegister(0x1, 0x0, 0X201, ref tmp); // My base register
+					}
+				}
+			}
+
+			bool writingPreset = false;
+			if (FenlatoFrameVariables.IsUsingPresets) {
+		 
+				//' First Save the results to the NVM EEPROM of the Clock IC
+				for (int idx = 0; idx < registers.Count; idx++) {
+					ushort uintR = registers[idx];
+					ushort uintD = data[idx];
+					
+					// This time only the high 8 bits...
+					writingPreset = WriteStatusToEEPromPreset((ushort)(201 + uintR * 4), (byte)(uintD >> 8), AccessBoardRegister);
+					// ...and the lower 8 bits
+					writingPreset = writingPreset && WriteStatusToEEPromPreset((ushort)(202 + uintR * 4), (byte) uintD, AccessBoardRegister);
+				}
+
+				writingPreset = writingPreset && SetPresetConfig(FenlatoFrameVariables.GuiPresetIndex, AccessBoardRegister);
+			}
+
+			if (!writingPreset) {
+				// Slow!! send each register one at a time
+				for (int idx = 0; idx < registers.Count; idx++) {
+					WriteSilabRegister(registers[idx], data[idx], AccessBoardRegister); //issue a command to the clock chip
+				}
+			}
+		}
+
+		static bool SetPresetConfig(int presetIndex, AccessBoardRegisterDelegate AccessBoardRegister)
+		{
+			bool RetOk = true;
+			// Write to the EEPROM the Index of the preset to load at boot time
+			ushort uintTmp = 1; 
+			RetOk = AccessBoardRegister(0x1, 0x0, 0x0062, ref uintTmp);
+
+			uintTmp = (ushort)presetIndex;
+			RetOk = RetOk && AccessBoardRegister(0x1, 0x0, 0x027D, ref uintTmp);
+
+			System.Threading.Thread.Sleep(300);
+
+			//' This is our command to load the preset
+			ushort configNum = (ushort)presetIndex;
+			RetOk = RetOk && AccessBoardRegister(0x1, 0x0, 0x223, ref configNum);
+
+			//' Now poll the board to check whether the preset command was done
+			ushort tmp = 0;
+			do {
+				RetOk = RetOk && AccessBoardRegister(0x0, 0x1, 0x43, ref tmp);
+			} while (RetOk && tmp == 1);
+			return RetOk;
+		}
+	}
+}
