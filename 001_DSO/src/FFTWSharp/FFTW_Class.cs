@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace FFTWSharp
 {
@@ -39,5 +40,31 @@ namespace FFTWSharp
         RODFT01      =  8U,
         RODFT10      =  9U,
         RODFT11      = 10U,
+    }
+
+    /// <summary>
+    /// Calls into the native FFTW library (double precision)
+    /// </summary>
+    public static class fftw
+    {
+        public const string dllPath = "libfftw3-3.dll";
+
+        /// <summary>
+        /// Plans a complex one-dimensional DFT of n points (fftw_plan_dft_1d)
+        /// </summary>
+        [DllImport(dllPath, EntryPoint = "fftw_plan_dft_1d")]
+        public static extern IntPtr dft_1d(int n, IntPtr input, IntPtr output, fftw_direction direction, fftw_flags flags);
+
+        /// <summary>
+        /// Executes a plan (fftw_execute)
+        /// </summary>
+        [DllImport(dllPath, EntryPoint = "fftw_execute")]
+        public static extern void execute(IntPtr plan);
+
+        /// <summary>
+        /// Frees a plan (fftw_destroy_plan)
+        /// </summary>
+        [DllImport(dllPath, EntryPoint = "fftw_destroy_plan")]
+        public static extern void destroy_plan(IntPtr plan);
     }
 }
