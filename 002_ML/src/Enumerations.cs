@@ -188,5 +188,36 @@ namespace ML
         FarEnd_CMA_Plug = 6
     }
 
+    /// <summary>
+    /// Register index of the board's devices
+    /// </summary>
+    public enum FPGA
+    {
+        DevTest_Reg = 0
+    }
+
+    /// <summary>
+    /// Board identifiers, as the board reports them (FenlatoFrameVariables.Board_Id)
+    /// </summary>
+    public static class BOARDID
+    {
+        public const int ML4004_revA = 4004;
+        public const int ML4024_revA = 4024;
+        public const int ML4044_revA = 4044;
+        public const int ML4144_revA = 4144;
+        public const int ML4270_revA = 4270;
+        public const int ML4244_revA = 4244;
+        public const int ML4344_revA = 4344;
+        public const int ML4644_REVA = 4644;
+        public const int ML4079 = 4079;
+        public const int ML4145_revA = 4145;
+        public const int ML4245_revA = 4245;
+        public const int ML4146_revA = 4146;
+        public const int ML4645_revA = 4645;
+        public const int ML4939_revA = 4939;
+        public const int ML4179_revA = 4179;
+        public const int ML4279 = 4279;
+    }
+
     /////////END Enumerations////////////
 }

@@ -3,22 +3,6 @@ using System.Collections.Generic;
 
 namespace ML
 {
-    public enum Si5436Mode
-    {
-        Line,
-        Clocking
-    }
-
-    public enum THDChannel
-    {
-        Ch_A_B_C_Pll,
-        Ch_A_B,
-        Ch_D_E,
-        Ch_F_G,
-        Ch_H,
-        Ch_C,
-        Unsupported
-    }
     public static class FenlatoFrameVariables
     {
         #region BertStatratComplete event

@@ -1294,13 +1294,14 @@ namespace ML
                     i++;
                 }
                 int j = 2; j = 2;
-                for (; j < (i - 1); j++)
+                for (; j <= i; j++)
                 {
                     if ((denominator[j] < (Math.Pow(2, 32) - 1) && numerator[j] < (Math.Pow(2, 32) - 1) && m_der[j] < Math.Pow(10, -20)))
                     {
                         break;
                     }
                 }
+                if (j > i) j = i - 1;
                 ret.Fden = (long)numerator[j];
                 ret.Fnum = (long)denominator[j];
             }

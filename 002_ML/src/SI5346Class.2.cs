@@ -10,6 +10,28 @@ namespace ML
 //==============================================
 	public static partial class SI5346Class
 	{
+		/// <summary>
+		/// Calculates the Si5346 registers for the requested frequencies and returns the achieved output frequencies.
+		/// Settings are cached under RootClockPath and loaded from there the next time.
+		/// </summary>
+		public static void CalculateOutput(ref decimal Fin_Bert, ref decimal Fout_BERT, ref decimal Fin_DSO, ref decimal Fout_DSO, ref List<ushort> registers, ref List<ushort> data, Si5436Mode Mode, bool isUsing4006_BW50, SiPLLsToReset PLLsToSoftReset)
+		{
+			string fileName = CachedSettingsFileName(Fin_Bert, Fout_BERT, Fin_DSO, Fout_DSO, Mode);
+			if (File.Exists(fileName + "r") && File.Exists(fileName + "d"))
+			{
+				registers = SerializationHelper.DeSerialize<List<ushort>>(fileName + "r");
+				data = SerializationHelper.DeSerialize<List<ushort>>(fileName + "d");
+				return;
+			}
+
+			ulong P = 0, P2 = 0, Rreg = 0, R1reg = 0, R2reg = 0, R3reg = 0, Mn = 0, Nn = 0, Md = 0, M2n = 0, N2n = 0, M2d = 0, N2d = 0;
+			uint Nd = 0;
+			ushort rDiv0 = 0, rDiv2 = 0;
+			LoopAndGetDividers(ref Fin_Bert, ref Fout_BERT, ref Fin_DSO, ref Fout_DSO, ref P, ref P2, ref Rreg, ref R1reg, ref R2reg, ref R3reg, ref Mn, ref Nn, ref Md, ref Nd, ref M2n, ref N2n, ref M2d, ref N2d, ref rDiv0, ref rDiv2);
+			addRemainingRegisters(ref registers, ref data, P, P2, Rreg, R1reg, R2reg, R3reg, Mn, Nn, Md, Nd, M2n, N2n, M2d, N2d, rDiv0, rDiv2, PLLsToSoftReset, Mode);
+			SaveCachedSettings(fileName, registers, data);
+		}
+
 		private static void LoopAndGetDividers(ref decimal Fin_Bert, ref decimal Fout_BERT, ref decimal Fin_DSO, ref decimal Fout_DSO, ref ulong P, ref ulong P2, ref ulong Rreg, ref ulong R1reg, ref ulong R2reg, ref ulong R3reg, ref ulong Mn, ref ulong Nn, ref ulong Md, ref uint Nd, ref ulong M2n, ref ulong N2n, ref ulong M2d, ref ulong N2d, ref ushort rDiv0, ref ushort rDiv2) //ByRef
 		{
 			var R = default(uint);
