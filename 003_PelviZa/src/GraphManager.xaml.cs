@@ -5,11 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using SciChart.Charting;
-using SciChart.Charting.Model.ChartSeries;
-using SciChart.Charting.ViewportManagers;
-using SciChart.Core.Framework;
-using SciChart.Data.Model;
 using System.Windows.Media.Animation;
 using System.Collections;
 
