@@ -143,6 +143,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CalculateAndWriteOutput_UINT32_SelectsTheClockThroughThe32BitDelegate()
+        {
+            FenlatoFrameVariables.Board_Id = 4006;
+            var wide = new List<(ushort index, ushort reg, uint data)>();
+            double finBert = 50, foutBert = 250, finDso = 156.25, foutDso = 55;
+            SI5346Class.CalculateAndWriteOutput_UINT32(ref finBert, ref foutBert, ref finDso, ref foutDso, ClockMode.CDR, Record,
+                (ushort rw, ushort index, ushort reg, ref uint data) => { wide.Add((index, reg, data)); return true; }, 100000);
+
+            Assert.Equal(new List<(ushort, ushort, uint)> { (0, 0x205, 100000), (3, 0x103, 100000) }, wide);
+            Assert.Equal(0x1E, accesses[0].reg);
+            Assert.Equal(2 * 60, accesses.Count - 1);
+        }
+
+        [Fact]
         public void CalculateAndWriteOutput_WithPresetsWritesTheEepromAndLoadsThePreset()
         {
             FenlatoFrameVariables.Board_Id = BOARDID.ML4004_revA;
