@@ -1,5 +1,5 @@
 /*
- * Stand-in for the board vendor's native ML_TDR_API library, which can't be had here.
+ * Stand-in for the board vendor's native ML_TDR_API library, which is not distributed.
  * It is an in-memory board: no connection is opened and no device is reached.
  * Each instance has a connected flag; the board keeps a 16-bit value per (Index, Reg),
  * read as 0 until written. Built by ML.csproj into libML_TDR_API.so where the OS is not Windows.
