@@ -49,6 +49,10 @@ namespace Tests
                     Assert.True(kernel[y, x] <= kernel[3, 3]);
                 }
             Assert.Equal(1.0, sum, 12);
+
+            var even = GaussianFilter.GetGaussianFilter2D(4, 1.5);
+            Assert.Equal(1.0, even.Cast<double>().Sum(), 12);
+            Assert.Equal(even.Cast<double>().Max(), even[2, 2]);
         }
     }
 }

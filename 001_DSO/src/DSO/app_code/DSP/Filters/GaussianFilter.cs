@@ -75,9 +75,9 @@ namespace DSO.app_code.DSP.Filters
             double constant = 1d / (2 * Math.PI * Math.Pow(weight, 2));
 
 
-            for (int filter_Y = -radius; filter_Y <= radius; filter_Y++)
+            for (int filter_Y = -radius; filter_Y < length - radius; filter_Y++)
             {
-                for (int filter_X = -radius; filter_X <= radius; filter_X++)
+                for (int filter_X = -radius; filter_X < length - radius; filter_X++)
                 {
                     distance = ((filter_X * filter_X) + (filter_Y * filter_Y)) / (2 * (weight * weight));
                     weightedAndSmoothenedArray[filter_Y + radius, filter_X + radius] = constant * Math.Exp(-distance);
