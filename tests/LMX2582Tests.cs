@@ -54,6 +54,8 @@ namespace Tests
             var inexact = lmx.dec2rat(Math.PI - 3);
             Assert.True(inexact.Fden < uint.MaxValue && inexact.Fnum < inexact.Fden);
             Assert.Equal(Math.PI - 3, (double)inexact.Fnum / inexact.Fden, 12);
+            var nearlyWhole = lmx.dec2rat(1e-12);
+            Assert.Equal((0L, 1L), (nearlyWhole.Fnum, nearlyWhole.Fden));
         }
     }
 }

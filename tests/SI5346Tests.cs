@@ -116,13 +116,16 @@ namespace Tests
                 Assert.Equal((1, 0, 0x107, data[i]), (writes[2 * i + 1].rw, writes[2 * i + 1].index, writes[2 * i + 1].reg, writes[2 * i + 1].data));
             }
 
-            // new board: no clock source selection, registers at index 1
-            accesses.Clear();
-            FenlatoFrameVariables.Board_Id = BOARDID.ML4004_revA;
-            Write(ClockMode.Normal);
-            Assert.Equal(0x1E, accesses[0].reg);
-            Assert.All(accesses.Skip(1), a => Assert.Equal(1, a.index));
-            Assert.Equal(2 * registers.Count, accesses.Count - 1);
+            // new boards: no clock source selection, registers at index 1
+            foreach (int newBoard in new[] { BOARDID.ML4004_revA, BOARDID.ML4146_revA, BOARDID.ML4645_revA })
+            {
+                accesses.Clear();
+                FenlatoFrameVariables.Board_Id = newBoard;
+                Write(ClockMode.Normal);
+                Assert.Equal(0x1E, accesses[0].reg);
+                Assert.All(accesses.Skip(1), a => Assert.Equal(1, a.index));
+                Assert.Equal(2 * registers.Count, accesses.Count - 1);
+            }
         }
 
         [Fact]
@@ -195,8 +198,12 @@ namespace Tests
             Assert.Equal((1L, 3L), (third.Xnum, third.Xden));
             var piDouble = SI5346Class.dec2rat3(Math.PI, 9);
             Assert.Equal((355L, 113L), (piDouble.Xnum, piDouble.Xden));
+            var wide = SI5346Class.dec2rat3(0.468555214102, 32);
+            Assert.True(wide.Xden > int.MaxValue);
+            Assert.Equal(0.468555214102, (double)wide.Xnum / wide.Xden, 15);
 
             Assert.Equal(1234, 12.34m.dec2frac());
+            Assert.Equal(5, 5m.dec2frac());
         }
     }
 }

@@ -741,7 +741,7 @@ namespace ML
                     if (j == 2.5) { Coarse = 3; }
                     else if (j == 1.5) { Coarse = 2; }
                     else if (j == 2.0) { Coarse = 1; }
-                    else { Coarse = 1; }
+                    else { Coarse = 0; }
 
                     this.CP_IUP = i;
                     this.CP_ICOARSE = Coarse;
@@ -758,7 +758,7 @@ namespace ML
             if (temp.temp2 == 2.5) { Coarse = 3; }
             else if (temp.temp2 == 1.5) { Coarse = 2; }
             else if (temp.temp2 == 2.0) { Coarse = 1; }
-            else { Coarse = 1; }
+            else { Coarse = 0; }
             this.CP_IUP = temp.temp1;
             this.CP_ICOARSE = Coarse;
             this.CP_IUP_Update();
@@ -1284,7 +1284,7 @@ namespace ML
             if (X <= 0) { ret.Fnum = 0; ret.Fden = 1; }
             else
             {
-                fracX.Add(X); fracX.Add(X); numerator.Add(0); numerator.Add(1); denominator.Add(1); denominator.Add(1);
+                fracX.Add(X); fracX.Add(X); numerator.Add(0); numerator.Add(1); denominator.Add(1); denominator.Add(Math.Round(X));
                 int i = 1; m_der.Add(1); m_der.Add(1);
                 while (denominator[i]<(Math.Pow(2,32)-1) && numerator[i] < (Math.Pow(2,32)-1) && m_der[i] > Math.Pow(10,-20)) {
                     fracX.Add(1 / (fracX[i] - Math.Floor(fracX[i])));

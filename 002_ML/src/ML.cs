@@ -28,7 +28,7 @@ namespace ML
         {
             if (FenlatoFrameVariables.Board_Id != BOARDID.ML4004_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4024_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4044_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4144_revA &&
                 FenlatoFrameVariables.Board_Id != BOARDID.ML4270_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4244_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4344_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4644_REVA &&
-                FenlatoFrameVariables.Board_Id != BOARDID.ML4079 && FenlatoFrameVariables.Board_Id != BOARDID.ML4145_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4245_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4939_revA && 
+                FenlatoFrameVariables.Board_Id != BOARDID.ML4079 && FenlatoFrameVariables.Board_Id != BOARDID.ML4145_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4245_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4146_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4645_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4939_revA && 
                 FenlatoFrameVariables.Board_Id != BOARDID.ML4179_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4279)
             {
                 //Old board IDs, SET DEVICE INDEX/REGISTER

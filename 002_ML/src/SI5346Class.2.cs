@@ -141,7 +141,7 @@ namespace ML
 									iPart2 *= (decimal)1000000000000L;
 									iPart2 = (ulong)iPart2;
 									iPart2 /= (decimal)1000000000000L;
-									if (numeratorI == 17uL && numerator == 83uL && iPart2 - d == 0)
+									if (iPart2 - d == 0)
 										break;
 								}
 								if ((iPart2 - d) == 0)
@@ -249,7 +249,7 @@ namespace ML
 									iPart2 *= (decimal)10000000000000000L;
 									iPart2 = (ulong)iPart2;
 									iPart2 /= (decimal)10000000000000000L;
-									if (numeratorI == 431uL && numerator == 2075uL && iPart2 - x == 0)
+									if (iPart2 - x == 0)
 										break;
 								}
 								if ((iPart2 - x) == 0)
@@ -699,7 +699,7 @@ namespace ML
 					ushort uintD = data[idx];
 					
 					// This time only the high 8 bits...
-					writingPreset = WriteStatusToEEPromPreset((ushort)(201 + uintR * 4), (byte)(uintD >> 8), AccessBoardRegister);
+					writingPreset = (idx == 0 || writingPreset) && WriteStatusToEEPromPreset((ushort)(201 + uintR * 4), (byte)(uintD >> 8), AccessBoardRegister);
 					// ...and the lower 8 bits
 					writingPreset = writingPreset && WriteStatusToEEPromPreset((ushort)(202 + uintR * 4), (byte) uintD, AccessBoardRegister);
 				}
@@ -781,7 +781,7 @@ namespace ML
 					ushort uintD = data[idx];
 					
 					// This time only the high 8 bits...
-					writingPreset = WriteStatusToEEPromPreset((ushort)(201 + uintR * 4), (byte)(uintD >> 8), AccessBoardRegister);
+					writingPreset = (idx == 0 || writingPreset) && WriteStatusToEEPromPreset((ushort)(201 + uintR * 4), (byte)(uintD >> 8), AccessBoardRegister);
 					// ...and the lower 8 bits
 					writingPreset = writingPreset && WriteStatusToEEPromPreset((ushort)(202 + uintR * 4), (byte) uintD, AccessBoardRegister);
 				}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace ML
 {
@@ -19,12 +20,13 @@ namespace ML
         {
             var doub = dbl;
             double wholenum = System.Convert.ToInt32(System.Math.Truncate(doub));
-            string str = doub.ToString().Replace(System.Math.Truncate(doub) + ".", "");
-            double dblfrac = Convert.ToDouble(str);
+            string str = doub.ToString(CultureInfo.InvariantCulture);
+            str = str.Contains(".") ? str.Substring(str.IndexOf('.') + 1) : "";
+            double dblfrac = Convert.ToDouble("0" + str);
 
             var x = Math.Pow(10, (double)str.Length);
 
-            dblfrac = dblfrac + (wholenum * x);
+            dblfrac = Math.Sign(doub) * dblfrac + (wholenum * x);
 
             return dblfrac;
         }
@@ -79,8 +81,8 @@ namespace ML
                 n++;
             }
 
-            rrr.Xden = Convert.ToInt32(p[n]);
-            rrr.Xnum = Convert.ToInt32(q[n]);
+            rrr.Xden = Convert.ToInt64(p[n]);
+            rrr.Xnum = Convert.ToInt64(q[n]);
 
             return rrr;
         }
