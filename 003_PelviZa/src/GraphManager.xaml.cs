@@ -489,6 +489,7 @@ namespace PelviZa
             foreach (IGraph g in GetGraphsByName(graphName))
             {
                 g.AddMarkers(xAxisId, minGraphX, maxGraphX, minGraphY, maxGraphY);
+                g.MarkersDrag -= G_MarkersDrag;
                 g.MarkersDrag += G_MarkersDrag;
             }
         }
