@@ -48,85 +48,84 @@ namespace ML
 			N2n = 0uL;
 			M2d = 2147483648L;
 			N2d = 2684354560L;
-			decimal d = default(decimal);
-			decimal e = default(decimal);
+			decimal bertM = default(decimal);
+			decimal bertN = default(decimal);
 
-			ulong i = 0uL;
-			ulong s = 0uL;
-			uint t = 0u;
+			ulong bertMInt = 0uL;
+			ulong dsoMInt = 0uL;
+			uint R2 = 0u;
 			P2 = 1uL;
-			decimal x = default(decimal);
-			decimal ah = default(decimal);
-			decimal ai = default(decimal);
-			decimal aj = default(decimal);
-			decimal ak = default(decimal);
-			decimal al = default(decimal);
-			decimal am = (decimal)14200L;
-			var an = 1uL;
-			var ao = 1uL;
+			decimal dsoM = default(decimal);
+			decimal dsoN = default(decimal);
+			decimal bertNOutFreq = default(decimal);
+			decimal dsoNOutFreq = default(decimal);
+			decimal bertPfdFreq = default(decimal);
+			decimal dsoPfdFreq = default(decimal);
+			decimal vcoFreq = 14200m;
+			var bertTruncation = 1uL;
+			var dsoTruncation = 1uL;
 
 			while (true) 
 			{
-				an = 1000000000000L;
+				bertTruncation = 1000000000000L;
 				P = 1uL;
 				R += 2u;
-				ai = R * Fout_BERT;
+				bertNOutFreq = R * Fout_BERT;
 				Rreg = R / 2u - 1u;
 				R1reg = Rreg;
-				while (Fin_Bert / 2m > (decimal)P || Fin_Bert * 1000M / 8 < P)
+				while (Fin_Bert / 2m > P || Fin_Bert * 1000M / 8 < P)
 				{
 					P += 1uL;
 				}
-				ak = Fin_Bert / (decimal)P;
-				d = ai / ak;
+				bertPfdFreq = Fin_Bert / P;
+				bertM = bertNOutFreq / bertPfdFreq;
 				P -= 1uL;
 				bool nextR = false;
 				while (true) 
 				{
 					P += 1uL;
-					ak = Fin_Bert / (decimal)P;
+					bertPfdFreq = Fin_Bert / P;
 
-					d = ai / ak;
+					bertM = bertNOutFreq / bertPfdFreq;
 
-					i = (ulong)(d);
+					bertMInt = (ulong)(bertM);
 							
-					if ((ulong)i > ai * 1000m / 8 || (ulong)(i + 1) < ai / 2 || ak < Decimal.One || ai < (decimal)710 || ai > (decimal)1420)
+					if (bertMInt > bertNOutFreq * 1000m / 8 || (bertMInt + 1) < bertNOutFreq / 2 || bertPfdFreq < Decimal.One || bertNOutFreq < 710m || bertNOutFreq > 1420m)
 					{
 						nextR = true;
 						break;
 					}
-					 if (ai / ak - d != 0)
+					 if (bertNOutFreq / bertPfdFreq - bertM != 0)
 						continue;
-					d = ai / ak;
-					d *= (decimal)1000000000.0;
-					d = (ulong) (d);
-					d /= (decimal)1000000000.0;
-					ushort bn = 0;
-					e = am / ai;
-					decimal iPart = (ulong)d;
-					decimal fPart = (ulong)(d * 1000000000000L) - (ulong)(iPart * 1000000000000L);
+					bertM = bertNOutFreq / bertPfdFreq;
+					bertM *= 1000000000m;
+					bertM = (ulong) (bertM);
+					bertM /= 1000000000m;
+					ushort bertMIsWhole = 0;
+					bertN = vcoFreq / bertNOutFreq;
+					decimal iPart = (ulong)bertM;
+					decimal fPart = (ulong)(bertM * 1000000000000L) - (ulong)(iPart * 1000000000000L);
 					if (fPart == 0)
-						bn = 1;
+						bertMIsWhole = 1;
 					else 
 					{
-						var numerator = default(ulong);
-						numerator = 0uL;
-						Mn = (ulong)dec2frac(d);
-						numerator = (ulong)(Mn / d);
+						var numerator = 0uL;
+						Mn = (ulong)dec2frac(bertM);
+						numerator = (ulong)(Mn / bertM);
 
 						var power = 2147483648uL;
-						var i5 = (ushort)0;
+						var shift = (ushort)0;
 						Md = numerator * power;
 						while (Md > 4294967295L)
 						{
-							i5 += 1;
-							if (i5 == 31)
+							shift += 1;
+							if (shift == 31)
 								break;
 
-							Md = numerator * (power >> i5);
+							Md = numerator * (power >> shift);
 						}
-						Mn = Mn * (power >> i5);
-						if (Md > 4294967295L || i5 == 31)
+						Mn = Mn * (power >> shift);
+						if (Md > 4294967295L || shift == 31)
 						{
 							numerator = 0uL;
 							ulong numeratorI = default(ulong);
@@ -137,37 +136,37 @@ namespace ML
 								numerator = numeratorI;
 								for (; numerator < numeratorI + 5000uL; numerator++)
 								{
-									iPart2 = numeratorI / (decimal)numerator + (decimal)i;
-									iPart2 *= (decimal)1000000000000L;
+									iPart2 = numeratorI / (decimal)numerator + bertMInt;
+									iPart2 *= 1000000000000m;
 									iPart2 = (ulong)iPart2;
-									iPart2 /= (decimal)1000000000000L;
-									if (iPart2 - d == 0)
+									iPart2 /= 1000000000000m;
+									if (iPart2 - bertM == 0)
 										break;
 								}
-								if ((iPart2 - d) == 0)
+								if ((iPart2 - bertM) == 0)
 									break;
 							}
 							power = 2147483648uL;
-							i5 = 0;
+							shift = 0;
 							Md = numerator * power;
 							while (Md > 4294967295L)
 							{
-								i5 += 1;
-								Md = numerator * (power >> i5);
+								shift += 1;
+								Md = numerator * (power >> shift);
 							}
-							Mn = (i * numerator + numeratorI) * (power >> i5);
+							Mn = (bertMInt * numerator + numeratorI) * (power >> shift);
 						}
 					}
-					if (bn == 1)
+					if (bertMIsWhole == 1)
 					{
 						Md = 2147483648L;
-						Mn = (ulong)d * Md;
+						Mn = (ulong)bertM * Md;
 					}
-					d = ai / ak;
-					d *= (decimal)an;
-					d = (ulong)d;
-					d /= (decimal)an;
-					if (d * (decimal)an - (ulong)(d * (decimal)an) == 0)
+					bertM = bertNOutFreq / bertPfdFreq;
+					bertM *= bertTruncation;
+					bertM = (ulong)bertM;
+					bertM /= bertTruncation;
+					if (bertM * bertTruncation - (ulong)(bertM * bertTruncation) == 0)
 						break;
 				}
 				if (nextR)
@@ -177,64 +176,64 @@ namespace ML
 
 			while (true) 
 			{
-				ao = 1000000000000L;
+				dsoTruncation = 1000000000000L;
 				P2 = 1uL;
-				t += 2u;
-				aj = t * Fout_DSO;
-				R2reg = t / 2u - 1u;
+				R2 += 2u;
+				dsoNOutFreq = R2 * Fout_DSO;
+				R2reg = R2 / 2u - 1u;
 				R3reg = R2reg;
-				while (Fin_DSO / 2m > (decimal)P2 || Fin_DSO * 1000M / 8m < (decimal)P2)
+				while (Fin_DSO / 2m > P2 || Fin_DSO * 1000M / 8m < P2)
 				{
 					P2 += 1uL;
 				}
-				al = Fin_DSO / (decimal)P2;
-				x = aj / al;
+				dsoPfdFreq = Fin_DSO / P2;
+				dsoM = dsoNOutFreq / dsoPfdFreq;
 				P2 -= 1uL;
-				bool nextT = false;
+				bool nextR2 = false;
 				while (true) 
 				{
 					P2 += 1uL;
-					al = Fin_DSO / (decimal)P2;
+					dsoPfdFreq = Fin_DSO / P2;
 
-					x = aj / al;
+					dsoM = dsoNOutFreq / dsoPfdFreq;
 
-					s = (ulong)(x);
+					dsoMInt = (ulong)(dsoM);
 
-					if ((ulong)s > aj * 1000m / 8 || (ulong)(s + 1) < aj / 2 || al < Decimal.One || aj < (decimal)710 || aj > (decimal)1420)
+					if (dsoMInt > dsoNOutFreq * 1000m / 8 || (dsoMInt + 1) < dsoNOutFreq / 2 || dsoPfdFreq < Decimal.One || dsoNOutFreq < 710m || dsoNOutFreq > 1420m)
 					{
-						nextT = true;
+						nextR2 = true;
 						break;
 					}
-					if (aj / al - x !=0)
+					if (dsoNOutFreq / dsoPfdFreq - dsoM !=0)
 						continue;
-					x = aj / al;
-					x *= (decimal)1000000000.0;
-					x = (ulong) (x);
-					x /= (decimal)1000000000.0;
-					ushort bu = 0;
-					ah = am / aj;
-					decimal iPart = (ulong)x;
-					decimal fPart = (ulong)(x * 1000000000000L) - (ulong)(iPart * 1000000000000L);
+					dsoM = dsoNOutFreq / dsoPfdFreq;
+					dsoM *= 1000000000m;
+					dsoM = (ulong) (dsoM);
+					dsoM /= 1000000000m;
+					ushort dsoMIsWhole = 0;
+					dsoN = vcoFreq / dsoNOutFreq;
+					decimal iPart = (ulong)dsoM;
+					decimal fPart = (ulong)(dsoM * 1000000000000L) - (ulong)(iPart * 1000000000000L);
 					if (fPart == 0)
-						bu = 1;
+						dsoMIsWhole = 1;
 					else 
 					{
 						var numerator = 0uL;
-						M2n = (ulong)dec2frac(x);
-						numerator = (ulong)(M2n / x);
+						M2n = (ulong)dec2frac(dsoM);
+						numerator = (ulong)(M2n / dsoM);
 
 						var power = 2147483648uL;
-						var i5 = (ushort)0;
+						var shift = (ushort)0;
 						M2d = numerator * power;
 						while (M2d > 4294967295L)
 						{
-							i5 += 1;
-							if (i5 == 31)
+							shift += 1;
+							if (shift == 31)
 								break;
-							M2d = numerator * (power >> i5);
+							M2d = numerator * (power >> shift);
 						}
-						M2n = M2n * (power >> i5);
-						if (M2d > 4294967295L || i5 == 31)
+						M2n = M2n * (power >> shift);
+						if (M2d > 4294967295L || shift == 31)
 						{
 							numerator = 0uL;
 							ulong numeratorI = default(ulong);
@@ -245,57 +244,57 @@ namespace ML
 								numerator = numeratorI;
 								for (; numerator < numeratorI + 5000uL; numerator++)
 								{
-									iPart2 = numeratorI / (decimal)numerator + (decimal)s;
-									iPart2 *= (decimal)10000000000000000L;
+									iPart2 = numeratorI / (decimal)numerator + dsoMInt;
+									iPart2 *= 10000000000000000m;
 									iPart2 = (ulong)iPart2;
-									iPart2 /= (decimal)10000000000000000L;
-									if (iPart2 - x == 0)
+									iPart2 /= 10000000000000000m;
+									if (iPart2 - dsoM == 0)
 										break;
 								}
-								if ((iPart2 - x) == 0)
+								if ((iPart2 - dsoM) == 0)
 									break;
 							}
 							power = 2147483648uL;
-							i5 = 0;
+							shift = 0;
 							M2d = numerator * power;
 							while (M2d > 4294967295L)
 							{
-								i5 += 1;
-								M2d = numerator * (power >> i5);
+								shift += 1;
+								M2d = numerator * (power >> shift);
 							}
-							M2n = (s * numerator + numeratorI) * (power >> i5);
+							M2n = (dsoMInt * numerator + numeratorI) * (power >> shift);
 						}
 					}
-					if (bu == 1)
+					if (dsoMIsWhole == 1)
 					{
 						M2d = 2147483648L;
-						M2n = (ulong)x * M2d;
+						M2n = (ulong)dsoM * M2d;
 					}
-					x = aj / al;
-					x *= (decimal)ao;
-					x = (ulong)x;
-					x /= (decimal)ao;
-					if (x * (decimal)ao - (ulong)(x * (decimal)ao) == 0)
+					dsoM = dsoNOutFreq / dsoPfdFreq;
+					dsoM *= dsoTruncation;
+					dsoM = (ulong)dsoM;
+					dsoM /= dsoTruncation;
+					if (dsoM * dsoTruncation - (ulong)(dsoM * dsoTruncation) == 0)
 						break;
 				}
-				if (nextT)
+				if (nextR2)
 					continue;
 				break;
 			}
-			e *= Nd;
-			Nn=(ulong)e;
-			ah *= N2d;
-			N2n=(ulong)ah;
-			if (d != (decimal)Fout_BERT) 
+			bertN *= Nd;
+			Nn=(ulong)bertN;
+			dsoN *= N2d;
+			N2n=(ulong)dsoN;
+			if (bertM != Fout_BERT) 
 				rDiv0 = 2;
 			else
 				rDiv0 = 6;
-			if (x != (decimal)Fout_DSO) 
+			if (dsoM != Fout_DSO) 
 				rDiv2 = 2;
 			else
 				rDiv2 = 6;
-			Fout_BERT = ak * Mn / (Md * R);
-			Fout_DSO = al * M2n / (M2d * t);
+			Fout_BERT = bertPfdFreq * Mn / (Md * R);
+			Fout_DSO = dsoPfdFreq * M2n / (M2d * R2);
 			return;
 		}
 		
