@@ -12,24 +12,24 @@ namespace ML
     {
         public const string dllPath = "ML_TDR_API.dll";
 
-        [System.Runtime.InteropServices.DllImport("ML_TDR_API.dll", EntryPoint = "APIReadBoardID")]
+        [System.Runtime.InteropServices.DllImport(dllPath, EntryPoint = "APIReadBoardID")]
         public static extern int api_ReadBoardID(ushort Instance, string iP);
 
-        [System.Runtime.InteropServices.DllImport("ML_TDR_API.dll", EntryPoint = "APIReadModelNumber")]
+        [System.Runtime.InteropServices.DllImport(dllPath, EntryPoint = "APIReadModelNumber")]
         public static extern int api_ReadModelNumber(ushort Instance, string iP);
 
-        [System.Runtime.InteropServices.DllImport("ML_TDR_API.dll", EntryPoint = "APIConnect")]
+        [System.Runtime.InteropServices.DllImport(dllPath, EntryPoint = "APIConnect")]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.I1)]
         public static extern bool api_Connect(
             ushort Instance,
             [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPStr)] string IP, bool IsCoherent);
 
-        [System.Runtime.InteropServices.DllImport("ML_TDR_API.dll", EntryPoint = "APIAccessBoardRegister")]
+        [System.Runtime.InteropServices.DllImport(dllPath, EntryPoint = "APIAccessBoardRegister")]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.I1)]
         public static extern bool api_AccessBoardRegister(ushort Instance,
             ushort Read_Write, ushort Index, ushort Reg, ref ushort Data);
 
-        [System.Runtime.InteropServices.DllImport("ML_TDR_API.dll", EntryPoint = "APIDisconnect")]
+        [System.Runtime.InteropServices.DllImport(dllPath, EntryPoint = "APIDisconnect")]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.I1)]
         public static extern bool api_Disconnect(ushort Instance);
 
@@ -139,15 +139,9 @@ namespace ML
         /// <returns>functional state, sucess(1), fail(0)</returns>
         public bool Connect(string ipAddress, bool isCoherent)
         {
-            ushort port = isCoherent ? (ushort)7 : (ushort)6653;
-
             lock (FenlatoFrameVariables.ConnectionLockMonitor)
             {
-                bool retVal = apiConnect(instance, ipAddress, isCoherent);
-
-                if (retVal == false)
-                    return false;
-                else return true;
+                return apiConnect(instance, ipAddress, isCoherent);
             }
         }
 
@@ -177,9 +171,9 @@ namespace ML
         public bool ReadValueFromEEPROM(ushort page, ushort address, ref ushort data)
         {
             ushort addr = address;
-            bool retval = AccessBoardRegister(1, page, 0x0A, ref addr);
+            bool retval = AccessBoardRegister((ushort)ReadWrite.Write, page, (ushort)E_DVT.EEProm_Adr, ref addr);
             ushort tdata = 0;
-            retval = retval && AccessBoardRegister(0, page, 0x0B, ref tdata);
+            retval = retval && AccessBoardRegister((ushort)ReadWrite.Read, page, (ushort)E_DVT.EEProm_Data, ref tdata);
             data = (ushort)(tdata & 0xFF);
             Thread.Sleep(10);
             return retval;
@@ -193,11 +187,7 @@ namespace ML
         {
             lock (FenlatoFrameVariables.ConnectionLockMonitor)
             {
-                bool retVal = apiDisconnect(instance);
-
-                if (retVal == false)
-                    return false;
-                else return true;
+                return apiDisconnect(instance);
             }
         }
     }

@@ -637,7 +637,7 @@ namespace ML
 			// Fin_DSO - some fixed frequency that depends on the external or internal oscilloscope clock source.
 			Si5436Mode Mode = GetSi5436Mode(clockMode);
 
-			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+			if (FenlatoFrameVariables.Board_Id != BOARDID.ML4004_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4024_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4044_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4144_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4270_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4244_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4344_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4644_REVA && FenlatoFrameVariables.Board_Id != BOARDID.ML4079 && FenlatoFrameVariables.Board_Id != BOARDID.ML4145_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4245_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4146_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4645_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4939_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4179_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4279){
 
 				//Select clock source
 				switch (Mode) {
@@ -667,12 +667,12 @@ namespace ML
 			CalculateOutput(ref Fin_BERT, ref Fout_BERT, ref Fin_DSO, ref Fout_DSO, ref registers, ref data, Mode, (Board_Rev == 50 && FenlatoFrameVariables.Board_Id == 4006), PLLsToSoftReset);
 
 			// CDR is known only after calculating settings, add necessary extra register
-			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+			if (FenlatoFrameVariables.Board_Id != BOARDID.ML4004_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4024_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4044_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4144_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4270_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4244_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4344_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4644_REVA && FenlatoFrameVariables.Board_Id != BOARDID.ML4079 && FenlatoFrameVariables.Board_Id != BOARDID.ML4145_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4245_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4146_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4645_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4939_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4179_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4279){
 
 				if (Mode == Si5436Mode.BertDsoCdr | clockMode == ClockMode.CDR_From_RX) {
 					ushort ClockDiv;
 					ushort tmp = 0;
-					ClockDiv = FenlatoFrameVariables.Board_Id == 4025 ? ((ushort)chanIdx) : (ushort)0x3;
+					ClockDiv = FenlatoFrameVariables.Board_Id == 4025 ? chanIdx : (ushort)0x3;
 					AccessBoardRegister(0x1, ClockDiv, 0x103, ref bitRateMbps);
 					if (clockMode == ClockMode.CDR_From_RX)
 					{
@@ -721,7 +721,7 @@ namespace ML
 			// Fin_DSO - some fixed frequency that depends on the external or internal oscilloscope clock source.
 			Si5436Mode Mode = GetSi5436Mode(clockMode);
 
-			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+			if (FenlatoFrameVariables.Board_Id != BOARDID.ML4004_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4024_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4044_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4144_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4270_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4244_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4344_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4644_REVA && FenlatoFrameVariables.Board_Id != BOARDID.ML4079 && FenlatoFrameVariables.Board_Id != BOARDID.ML4145_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4245_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4146_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4645_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4939_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4179_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4279){
 
 				//Select clock source
 				switch (Mode) {
@@ -749,12 +749,12 @@ namespace ML
 			CalculateOutput(ref Fin_BERT, ref Fout_BERT, ref Fin_DSO, ref Fout_DSO, ref registers, ref data, Mode, (Board_Rev == 50 && FenlatoFrameVariables.Board_Id == 4006), PLLsToSoftReset);
 
 			// CDR is known only after calculating settings, add necessary extra register
-			if (FenlatoFrameVariables.Board_Id != 4004 && FenlatoFrameVariables.Board_Id != 4024 && FenlatoFrameVariables.Board_Id != 4044 && FenlatoFrameVariables.Board_Id != 4144 && FenlatoFrameVariables.Board_Id != 4270 && FenlatoFrameVariables.Board_Id != 4244 && FenlatoFrameVariables.Board_Id != 4344 && FenlatoFrameVariables.Board_Id != 4644 && FenlatoFrameVariables.Board_Id != 4079 && FenlatoFrameVariables.Board_Id != 4145 && FenlatoFrameVariables.Board_Id != 4245 && FenlatoFrameVariables.Board_Id != 4146 && FenlatoFrameVariables.Board_Id != 4645 && FenlatoFrameVariables.Board_Id != 4939 && FenlatoFrameVariables.Board_Id != 4179 && FenlatoFrameVariables.Board_Id != 4279){
+			if (FenlatoFrameVariables.Board_Id != BOARDID.ML4004_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4024_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4044_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4144_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4270_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4244_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4344_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4644_REVA && FenlatoFrameVariables.Board_Id != BOARDID.ML4079 && FenlatoFrameVariables.Board_Id != BOARDID.ML4145_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4245_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4146_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4645_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4939_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4179_revA && FenlatoFrameVariables.Board_Id != BOARDID.ML4279){
 
 				if (Mode == Si5436Mode.BertDsoCdr | clockMode == ClockMode.CDR_From_RX) {
 					ushort ClockDiv;
 					ushort tmp = 0;
-					ClockDiv = FenlatoFrameVariables.Board_Id == 4025 ? ((ushort)chanIdx) : (ushort)0x3;
+					ClockDiv = FenlatoFrameVariables.Board_Id == 4025 ? chanIdx : (ushort)0x3;
 					AccessBoardRegisterUInt32(0x1, ClockDiv, 0x103, ref bitRateMbps);
 					if (clockMode == ClockMode.CDR_From_RX)
 					{
