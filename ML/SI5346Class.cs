@@ -18,15 +18,14 @@ namespace ML
 
         public static double dec2frac(this decimal dbl)
         {
-            var doub = dbl;
-            double wholenum = System.Convert.ToInt32(System.Math.Truncate(doub));
-            string str = doub.ToString(CultureInfo.InvariantCulture);
+            double wholenum = System.Convert.ToInt32(System.Math.Truncate(dbl));
+            string str = dbl.ToString(CultureInfo.InvariantCulture);
             str = str.Contains(".") ? str.Substring(str.IndexOf('.') + 1) : "";
             double dblfrac = Convert.ToDouble("0" + str);
 
-            var x = Math.Pow(10, (double)str.Length);
+            var x = Math.Pow(10, str.Length);
 
-            dblfrac = Math.Sign(doub) * dblfrac + (wholenum * x);
+            dblfrac = Math.Sign(dbl) * dblfrac + (wholenum * x);
 
             return dblfrac;
         }
@@ -36,7 +35,7 @@ namespace ML
         //Based on John D'Errico's Stern-Brocot Rational method
         //Xnum<--->Numerator<--->Mn and Xden<--->Denominator<--->Md'
         {
-            rat rrr;
+            rat result;
             double maxnum = Math.Pow(2, N_Res) - 1;
             double maxden = Math.Pow(2, D_res) - 1;
 
@@ -46,15 +45,15 @@ namespace ML
             List<double> err = new List<double>();
             if (Math.Floor(X) == X)
             {
-                rrr.Xden = 1;
-                rrr.Xnum = Convert.ToInt64(X);
-                return rrr;
+                result.Xden = 1;
+                result.Xnum = Convert.ToInt64(X);
+                return result;
             }
             else if (X <= 0)
             {
-                rrr.Xnum = 0;
-                rrr.Xden = 1;
-                return rrr;
+                result.Xnum = 0;
+                result.Xden = 1;
+                return result;
             }
 
             a.Add(X);
@@ -71,9 +70,9 @@ namespace ML
             while (err[n] > targetTol)
             {
                 a.Add(1 / (a[n] - Math.Floor(a[n])));
-                double buff1 = p[n] * Math.Floor(a[n + 1]) + p[n - 1];
-                double buff2 = Math.Round(X * buff1);
-                if (buff1> maxden || buff2 > maxnum)
+                double nextDen = p[n] * Math.Floor(a[n + 1]) + p[n - 1];
+                double nextNum = Math.Round(X * nextDen);
+                if (nextDen> maxden || nextNum > maxnum)
                     break;
                 p.Add(p[n] * Math.Floor(a[n + 1]) + p[n - 1]);
                 q.Add(Math.Round(X * p[n + 1]));
@@ -81,23 +80,23 @@ namespace ML
                 n++;
             }
 
-            rrr.Xden = Convert.ToInt64(p[n]);
-            rrr.Xnum = Convert.ToInt64(q[n]);
+            result.Xden = Convert.ToInt64(p[n]);
+            result.Xnum = Convert.ToInt64(q[n]);
 
-            return rrr;
+            return result;
         }
         
-        public static rat dec2rat2(decimal X, ushort N_Res, ushort D_res = 32, decimal targetTol = 0.00000000000000000001m)
+        public static rat dec2rat2(decimal X, ushort N_Res, ushort D_res = 32, decimal targetTol = DEFTOLERANCE)
         // A function which emulates MATLAB "Rat" Function
         //Based on John D'Errico's Stern-Brocot Rational method
         //Xnum<--->Numerator<--->Mn and Xden<--->Denominator<--->Md
         {
-            rat rrr;
+            rat result;
             if (X <= decimal.Zero)
             {
-                rrr.Xnum = 0;
-                rrr.Xden = 1;
-                return rrr;
+                result.Xnum = 0;
+                result.Xden = 1;
+                return result;
             }
 
             decimal maxnum = (1L << N_Res) - 1L;
@@ -106,13 +105,12 @@ namespace ML
             decimal mind = Math.Max(decimal.One / Math.Min(maxden, maxnum), targetTol);
             if (X - Math.Floor(X) < mind)
             {
-                rrr.Xden = 1;
-                rrr.Xnum = (long)X;
-                return rrr;
+                result.Xden = 1;
+                result.Xnum = (long)X;
+                return result;
             }
 
             decimal a = X;
-            decimal buff;
             decimal den = 1;
             decimal prevDen = 0;
             decimal num = Decimal.One;
@@ -120,28 +118,27 @@ namespace ML
 
             while (err > targetTol)
             {
-                buff = a;
-                a = 1 / (buff - Math.Floor(buff));
-                decimal buff1 = den * Math.Floor(a) + prevDen;
+                a = 1 / (a - Math.Floor(a));
+                decimal nextDen = den * Math.Floor(a) + prevDen;
 
-                if (buff1 > maxden )
+                if (nextDen > maxden )
                     break;
 
-                decimal buff2 = Math.Round(X * buff1);
-                if ( buff2 > maxnum)
+                decimal nextNum = Math.Round(X * nextDen);
+                if ( nextNum > maxnum)
                     break;
 
                 prevDen = den;
-                den = buff1;
+                den = nextDen;
 
-                num = buff2;
+                num = nextNum;
                 err = Math.Abs(X - num / den);
             }
 
-            rrr.Xden = (long)den;
-            rrr.Xnum = (long)num;
+            result.Xden = (long)den;
+            result.Xnum = (long)num;
 
-            return rrr;
+            return result;
         }
 
         public static void CalculateOutput(ref double Fin_Bert, ref double Fout_BERT, ref double Fin_DSO, ref double Fout_DSO, ref List<ushort> registers, ref List<ushort> data, Si5436Mode Mode, bool isUsing4006_BW50 = false, SiPLLsToReset PLLsToSoftReset = SiPLLsToReset.PLL_A_BERT)
