@@ -294,8 +294,8 @@ namespace ML
         }
         public struct BWtemp
         {
-            public int temp1;
-            public double temp2;
+            public int CP_IUP;
+            public double Gain;
         }
         public void InitializeVariables()
         {
@@ -524,10 +524,10 @@ namespace ML
                 default:
                     Coarse = 1; break;
             }
-            if (REG < 8) this.CP = ((double)(REG * Coarse * 0.156));
-            else if (REG < 16) this.CP = ((double)(((REG * 0.156) + 1.252) * Coarse));
-            else if (REG < 24) this.CP = ((double)(((REG * 0.156) - 1.246) * Coarse));
-            else this.CP = ((double)(((REG * 0.156) - 0.0084) * Coarse)); this.CP_IDN = this.CP_IUP;
+            if (REG < 8) this.CP = REG * Coarse * 0.156;
+            else if (REG < 16) this.CP = ((REG * 0.156) + 1.252) * Coarse;
+            else if (REG < 24) this.CP = ((REG * 0.156) - 1.246) * Coarse;
+            else this.CP = ((REG * 0.156) - 0.0084) * Coarse; this.CP_IDN = this.CP_IUP;
         }
 
         public void Validate()
@@ -578,8 +578,6 @@ namespace ML
             {
                 if (this.Fpd_Freq < (5.0001))
                 {
-                    this.PLL_N_PRE = 1;
-
                     this.PLL_N_PRE = 1;
                     PLL_N_PRE_Update();
                 }
@@ -730,8 +728,8 @@ namespace ML
             double Fpd = this.Fpd_Freq;
             double Kvco = this.CalculatedKvco;
             double n_min = Double.MaxValue;
-            BWtemp temp;
-            temp.temp1 = 1; temp.temp2 = 1;
+            BWtemp best;
+            best.CP_IUP = 1; best.Gain = 1;
             int Coarse;
 
             for (int i = 1; i <= 31; i++)
@@ -750,16 +748,16 @@ namespace ML
                     if (Math.Abs(n_min) > temp_calc)
                     {
                         n_min = temp_calc;
-                        temp.temp1 = i;
-                        temp.temp2 = j;
+                        best.CP_IUP = i;
+                        best.Gain = j;
                     }
                 }
             }
-            if (temp.temp2 == 2.5) { Coarse = 3; }
-            else if (temp.temp2 == 1.5) { Coarse = 2; }
-            else if (temp.temp2 == 2.0) { Coarse = 1; }
+            if (best.Gain == 2.5) { Coarse = 3; }
+            else if (best.Gain == 1.5) { Coarse = 2; }
+            else if (best.Gain == 2.0) { Coarse = 1; }
             else { Coarse = 0; }
-            this.CP_IUP = temp.temp1;
+            this.CP_IUP = best.CP_IUP;
             this.CP_ICOARSE = Coarse;
             this.CP_IUP_Update();
         }
@@ -921,21 +919,21 @@ namespace ML
             double Fosc = Fosc_Freq;
             double min = Double.MaxValue;
             FPDVaribles ret = default(FPDVaribles);
-            for (int db = 1; db < 3; db++)
+            for (int doubler = 1; doubler < 3; doubler++)
             {
-                for (int pR = 1; pR < 128; pR++)
+                for (int postR = 1; postR < 128; postR++)
                 {
-                    for (int PR = 1; PR < 128; PR++)
+                    for (int preR = 1; preR < 128; preR++)
                     {
-                        double tester = Math.Abs((Fosc * db / pR / PR - Fpd));
+                        double tester = Math.Abs((Fosc * doubler / postR / preR - Fpd));
                         if (Math.Abs(tester) < Math.Abs(min))
                         {
                             min = tester;
                             ret = new FPDVaribles
                             {
-                                Doubler = db,
-                                Post_R = pR,
-                                Pre_R = PR,
+                                Doubler = doubler,
+                                Post_R = postR,
+                                Pre_R = preR,
                                 Multilpier = 1
                             };
                         }
@@ -960,23 +958,23 @@ namespace ML
             double Fosc = Fosc_Freq;
             double min = Double.MaxValue;
             FPDVaribles ret = default(FPDVaribles);
-            for (int dbl = 1; dbl < 2; dbl++)
+            for (int doubler = 1; doubler < 2; doubler++)
             {
                 for (int M = 1; M < 6; M++)
                 {
-                    for (int PR = 1; PR < 128; PR++)
+                    for (int postR = 1; postR < 128; postR++)
                     {
-                        for (int pR = 1; pR < 128; pR++)
+                        for (int preR = 1; preR < 128; preR++)
                         {
-                            double tester = Math.Abs((Fosc * dbl * M / PR / pR - Fpd));
+                            double tester = Math.Abs((Fosc * doubler * M / postR / preR - Fpd));
                             if (Math.Abs(tester) < Math.Abs(min) && M != 2)
                             {
                                 min = tester;
                                 ret = new FPDVaribles
                                 {
-                                    Doubler = dbl,
-                                    Post_R = PR,
-                                    Pre_R = pR,
+                                    Doubler = doubler,
+                                    Post_R = postR,
+                                    Pre_R = preR,
                                     Multilpier = M
                                 };
                             }
@@ -1268,8 +1266,8 @@ namespace ML
 
         public static void WritePLLRegister(UInt16 register, UInt16 data, AccessBoardRegisterDelegate AccessBoardRegister)
         {
-            AccessBoardRegister((ushort)1,(ushort)0,(ushort)E_LMX_Clock.WB_Register_Adr,ref register);
-            AccessBoardRegister((ushort)1,(ushort)0,(ushort)E_LMX_Clock.WB_Register_Data,ref data);
+            AccessBoardRegister((ushort)ReadWrite.Write,0,(ushort)E_LMX_Clock.WB_Register_Adr,ref register);
+            AccessBoardRegister((ushort)ReadWrite.Write,0,(ushort)E_LMX_Clock.WB_Register_Data,ref data);
         }
 
         // 나누기로 표현되는 실수를 분자, 분모로 표현되는 정수로 표현
@@ -1277,33 +1275,33 @@ namespace ML
         {
             rat ret;
             List<double> fracX = new List<double>();
-            List<double> numerator = new List<double>();
             List<double> denominator = new List<double>();
-            List<double> m_der = new List<double>();
+            List<double> numerator = new List<double>();
+            List<double> err = new List<double>();
 
             if (X <= 0) { ret.Fnum = 0; ret.Fden = 1; }
             else
             {
-                fracX.Add(X); fracX.Add(X); numerator.Add(0); numerator.Add(1); denominator.Add(1); denominator.Add(Math.Round(X));
-                int i = 1; m_der.Add(1); m_der.Add(1);
-                while (denominator[i]<(Math.Pow(2,32)-1) && numerator[i] < (Math.Pow(2,32)-1) && m_der[i] > Math.Pow(10,-20)) {
+                fracX.Add(X); fracX.Add(X); denominator.Add(0); denominator.Add(1); numerator.Add(1); numerator.Add(Math.Round(X));
+                int i = 1; err.Add(1); err.Add(1);
+                while (numerator[i]<(Math.Pow(2,32)-1) && denominator[i] < (Math.Pow(2,32)-1) && err[i] > Math.Pow(10,-20)) {
                     fracX.Add(1 / (fracX[i] - Math.Floor(fracX[i])));
-                    numerator.Add(numerator[i] * Math.Floor(fracX[i + 1]) + numerator[i - 1]);
-                    denominator.Add(Math.Round(X * numerator[i + 1]));
-                    m_der.Add(Math.Abs(X - (denominator[i + 1] / numerator[i + 1])));
+                    denominator.Add(denominator[i] * Math.Floor(fracX[i + 1]) + denominator[i - 1]);
+                    numerator.Add(Math.Round(X * denominator[i + 1]));
+                    err.Add(Math.Abs(X - (numerator[i + 1] / denominator[i + 1])));
                     i++;
                 }
-                int j = 2; j = 2;
+                int j = 2;
                 for (; j <= i; j++)
                 {
-                    if ((denominator[j] < (Math.Pow(2, 32) - 1) && numerator[j] < (Math.Pow(2, 32) - 1) && m_der[j] < Math.Pow(10, -20)))
+                    if ((numerator[j] < (Math.Pow(2, 32) - 1) && denominator[j] < (Math.Pow(2, 32) - 1) && err[j] < Math.Pow(10, -20)))
                     {
                         break;
                     }
                 }
                 if (j > i) j = i - 1;
-                ret.Fden = (long)numerator[j];
-                ret.Fnum = (long)denominator[j];
+                ret.Fden = (long)denominator[j];
+                ret.Fnum = (long)numerator[j];
             }
             return ret;
         }
