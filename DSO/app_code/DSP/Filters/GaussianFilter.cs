@@ -28,7 +28,7 @@ namespace DSO.app_code.DSP.Filters
             double maxF = 1.0 / ptb;
 
             var cutoffFreq = cutoff * 1000000000.0;
-            double temp1 = (Math.Log(Math.Sqrt(2))) / (cutoffFreq * cutoffFreq);
+            double exponentCoefficient = (Math.Log(Math.Sqrt(2))) / (cutoffFreq * cutoffFreq);
             var ret = new Complex[desiredNumSamples];
             ret[0] = Math.Exp(0);
 
@@ -42,7 +42,7 @@ namespace DSO.app_code.DSP.Filters
             {
                 var fN = n * deltaN;
 
-                Complex pN = Math.Exp(-temp1 * fN * fN);
+                Complex pN = Math.Exp(-exponentCoefficient * fN * fN);
                 if (preserveNoise && fN > noiseFreq) pN = Complex.FromPolarCoordinates(noiseRatio, pN.Phase);
 
                 ret[n] = pN;
@@ -51,16 +51,16 @@ namespace DSO.app_code.DSP.Filters
 
             if (!FFT_IFFT.Inverse(ret, true)) throw new Exception("Error in IFFT");
             
-            var s1 = ret.Select(r => r.Real).ToList();
+            var impulse = ret.Select(r => r.Real).ToList();
             int firstNonPositive = 0;
-            for (; firstNonPositive < s1.Count / 2; firstNonPositive++) if (s1[firstNonPositive] <= 0) break;
-            int lastNonPositive = s1.Count - 1;
-            for (; lastNonPositive > s1.Count / 2; lastNonPositive--) if (s1[lastNonPositive] <= 0) break;
-            s1 = s1.Take(firstNonPositive).Concat(new double[lastNonPositive - firstNonPositive]).Concat(s1.Skip(lastNonPositive)).ToList();
+            for (; firstNonPositive < impulse.Count / 2; firstNonPositive++) if (impulse[firstNonPositive] <= 0) break;
+            int lastNonPositive = impulse.Count - 1;
+            for (; lastNonPositive > impulse.Count / 2; lastNonPositive--) if (impulse[lastNonPositive] <= 0) break;
+            impulse = impulse.Take(firstNonPositive).Concat(new double[lastNonPositive - firstNonPositive]).Concat(impulse.Skip(lastNonPositive)).ToList();
 
-            s1 = Normalize(s1).ToList();
+            impulse = Normalize(impulse).ToList();
 
-            return s1;
+            return impulse;
         }
 
         public static double[,] GetGaussianFilter2D(int length, double weight)
@@ -103,8 +103,7 @@ namespace DSO.app_code.DSP.Filters
             
             for(int i = 0; i < impulse.Count; i++)
             {
-                var val = impulse.ElementAt(i) / sum;
-                impulse[i] = val;
+                impulse[i] = impulse[i] / sum;
             }
 
             return impulse;
