@@ -25,10 +25,10 @@ namespace ML
             }
         }
 
-        public static void Serialize(object obj, TextWriter rtr)
+        public static void Serialize(object obj, TextWriter wtr)
         {
             XmlSerializer serializer = new XmlSerializer(obj.GetType());
-            serializer.Serialize(rtr, obj);
+            serializer.Serialize(wtr, obj);
         }
 
         public static T DeSerialize<T>(StringBuilder sb) where T : new()

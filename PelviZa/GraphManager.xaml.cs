@@ -857,8 +857,7 @@ namespace PelviZa
         /// </summary>
         public System.Windows.Media.Color DrawingColorToMediaColor(System.Drawing.Color color)
         {
-            System.Windows.Media.Color newColor = System.Windows.Media.Color.FromRgb(color.R, color.G, color.B);
-            return newColor;
+            return System.Windows.Media.Color.FromRgb(color.R, color.G, color.B);
         }
 
         /// <summary>
